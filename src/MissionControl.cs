@@ -14,6 +14,7 @@ public class MissionControl : MonoBehaviour {
 	public static int Difficulity = 2;
 	public static int NegativeHits = 0;
 	public static int PlayerIsAlive = 1;
+	public static bool WorldCreated = false;
 
 	public bool ShowTargetDistance = true;
 	public bool DisplayOptionFPS = true;
