@@ -27,7 +27,7 @@ public class RoadDriver : MonoBehaviour {
 	
 	// Update is called once per frame
 	void Update () {
-        PosIndex = WorldRoadManager.NextPoint[PosIndex];
+        PosIndex = WorldRoadManager.NextPointIndex[PosIndex * 4];
         transform.position = WorldRoadManager.PointsFrom[PosIndex];
 	}
 }

@@ -254,6 +254,10 @@ public class WorldConstructor:MonoBehaviour
 				MaterialBuffers[mi].Kp=p0.x;
 			}
 		}
+		for(int i=0;i<MaterialBuffers.Count;i++)
+		{
+			MaterialBuffers[i].Finalize(parent,Vector3.zero);
+		}
 
 
 		for(int i=0;i<CellTracks.Count;i++)

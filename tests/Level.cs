@@ -1,0 +1,42 @@
+using System.Linq;
+using UnityEngine;
+
+// Builds in code the parts of a level's scene that the tests share, as the level's scene would.
+static class Level
+{
+	// A ring road of six tiles: four corners (Cell0001), each turned, and two straights (Cell0002).
+	public static readonly (string cell, float x, float z, float turn)[] Ring =
+	{
+		("1;a", 600, 100, 0), ("2;a", 600, 200, 0), ("1;a", 600, 300, 90),
+		("1;a", 700, 300, 180), ("2;a", 700, 200, 180), ("1;a", 700, 100, 270)
+	};
+
+	// "_World" with a WorldConstructor and the tiles under it, and "_Roads" with a RoadManager.
+	public static GameObject World(int generationMode, params (string cell, float x, float z, float turn)[] tiles)
+	{
+		GameObject world = new GameObject("_World");
+		world.AddComponent<WorldConstructor>().GenerationMode = generationMode;
+		foreach (var t in tiles)
+		{
+			GameObject tile = new GameObject("Tile (" + t.cell + ")");
+			tile.transform.position = new Vector3(t.x, 0, t.z);
+			tile.transform.eulerAngles = new Vector3(0, t.turn, 0);
+			tile.transform.parent = world.transform;
+		}
+		new GameObject("_Roads").AddComponent<RoadManager>();
+		return world;
+	}
+
+	public static RoadManager Roads { get { return GameObject.Find("_Roads").GetComponent<RoadManager>(); } }
+
+	public static GameObject[] Meshes(GameObject tile, int material)
+	{
+		return tile.GetComponentsInChildren<Transform>().Select(t => t.gameObject)
+			.Where(g => g.name.StartsWith("WorldElementMat_" + material + "_")).ToArray();
+	}
+
+	public static Vector3[] Vertices(GameObject tile, int material)
+	{
+		return Meshes(tile, material).SelectMany(g => g.GetComponent<MeshFilter>().sharedMesh.vertices).ToArray();
+	}
+}
