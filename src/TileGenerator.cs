@@ -267,8 +267,8 @@ public class TileGenerator : MonoBehaviour {
 					VehicleData[c].Action = 1;
 					target[c] = WorldRoadManager.PointsFrom[nexti2];
 					Cars[c].transform.position = new Vector3(lasttarget[c].x, 0, lasttarget[c].z);
-					lasttarget[c] = WorldRoadManager.PointsFrom[i];
-					prevtarget[c] = WorldRoadManager.PointsFrom[nexti];
+					lasttarget[c] = WorldRoadManager.PointsFrom[nexti];
+					prevtarget[c] = WorldRoadManager.PointsFrom[i];
 					nexttarget[c] = WorldRoadManager.PointsFrom[nexti3];
 					t[c] = Spline6(c, VehicleData[c].Status, 1,
 					               VehicleData[c].Speed, Cars[c].transform.position, prevtarget[c],

@@ -39,4 +39,36 @@ static class Level
 	{
 		return Meshes(tile, material).SelectMany(g => g.GetComponent<MeshFilter>().sharedMesh.vertices).ToArray();
 	}
+
+	// The ten vehicles that TileGenerator loads, as prefabs, and the player's car in the scene.
+	public static void Traffic(GameObject world, int vehicles, Vector3 player)
+	{
+		foreach (string name in new[] { "VehicleCopCar", "VehicleCoupe", "VehicleIceCreamTruck", "VehicleJunkCar_B", "VehiclePickupTruck",
+			"VehicleSaloon", "VehicleSUV", "VehicleTaxi", "VehicleSchoolBus", "VehicleCamper" })
+			Engine.RegisterPrefab("Vehicles/" + name, () => Car(name, "GameController", 0));
+		Car("Taxi", "Car", 1).transform.position = player;
+		world.AddComponent<MissionControl>();
+		world.AddComponent<TileGenerator>().VehicleCount = vehicles;
+	}
+
+	public static GameObject Car(string name, string tag, int isPlayer)
+	{
+		GameObject car = new GameObject(name) { tag = tag };
+		car.AddComponent<Collider>();
+		car.AddComponent<Renderer>();
+		VehicleTrigger data = car.AddComponent<VehicleTrigger>();
+		data.IsPlayer = isPlayer;
+		data.MaxSpeed = 30;
+		data.VehicleLength = 4;
+		data.HalfLength = 2;
+		data.Mass = 1200;
+		for (int i = 0; i < 4; i++)
+		{
+			GameObject wheel = new GameObject("Wheel");
+			wheel.AddComponent<Renderer>().enabled = false;
+			wheel.transform.parent = car.transform;
+			data.Wheels.Add(wheel);
+		}
+		return car;
+	}
 }
