@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using UnityEngine;
 
@@ -71,4 +72,27 @@ static class Level
 		}
 		return car;
 	}
+
+	// A mission's scene: "_World" with MissionControl and two checkpoints, the camera, the car
+	// collection, the start location and the player car's prefab.
+	public static MissionControl Mission(Action<MissionControl> setup)
+	{
+		Engine.RegisterPrefab("Prefabs/Ixdevex", () => new GameObject("Ixdevex"));
+		GameObject camera = new GameObject("Camera Main") { tag = "MainCamera" };
+		camera.AddComponent<Camera>();
+		new GameObject("CarCollection").AddComponent<StartGame>().cars = new GameObject[1];
+		new GameObject("_StartLocation").transform.position = new Vector3(10, 0, 20);
+		MissionControl mission = new GameObject("_World").AddComponent<MissionControl>();
+		mission.Checkpoints = new[] { new GameObject("Checkpoint1"), new GameObject("Checkpoint2") };
+		for (int i = 0; i < 2; i++)
+		{
+			mission.Checkpoints[i].AddComponent<Renderer>();
+			mission.Checkpoints[i].transform.position = new Vector3(0, 0, 200 * (i + 1));
+		}
+		if (setup != null) setup(mission);
+		return mission;
+	}
+
+	// What the last frame's OnGUI drew, one text a line.
+	public static string Shown { get { return string.Join("\n", Engine.Drawn.Select(d => d.Text)); } }
 }
