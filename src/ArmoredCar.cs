@@ -218,6 +218,10 @@ public class Joystick : MonoBehaviour
 				throw;
 			}
 		}
+		else if (!joysticks.Contains (this))
+		{
+			joysticks.Add (this);
+		}
 
 		// Store the default rectangle for recovery from a restart
 		defaultRect = gui.pixelInset;

@@ -372,6 +372,7 @@ public class MissionControl : MonoBehaviour {
 
 		GUI.enabled = true;
 		
+		ButtonLeft.tag = "joystick";
 		ButtonLeft.AddComponent ("Joystick");
 		Joystick javascript = ButtonLeft.GetComponent ("Joystick") as Joystick;
 		javascript.touchPad = true;
