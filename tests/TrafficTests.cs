@@ -12,7 +12,7 @@ public class TrafficTests
 	{
 		Engine.Reset();
 		UnityEngine.Random.seed = 1;
-		GameObject world = Level.World(0, Level.Ring);
+		GameObject world = Scene.World(0, Scene.Ring);
 		Level.Traffic(world, vehicles, new Vector3(640, 0, 60));
 		Engine.Frame();
 		traffic = world.GetComponent<TileGenerator>();

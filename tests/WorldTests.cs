@@ -10,7 +10,7 @@ public class WorldTests
 	{
 		Engine.Reset();
 		MissionControl.WorldCreated = false;
-		GameObject world = Level.World(generationMode, tiles);
+		GameObject world = Scene.World(generationMode, tiles);
 		Engine.Frame();
 		return world;
 	}
@@ -20,7 +20,7 @@ public class WorldTests
 	[Fact]
 	public void WorldBuildLaysEachTilesCellOverItAsStaticMeshObjects()
 	{
-		var tiles = Level.Ring.ToArray();
+		var tiles = Scene.Ring.ToArray();
 		tiles[0].x = 604;   // off the grid
 		GameObject world = Build(0, tiles);
 
@@ -44,7 +44,7 @@ public class WorldTests
 	[Fact]
 	public void RoadNetworkLinksEverySegmentToTheOneStartingWhereItEnds()
 	{
-		Build(0, Level.Ring);
+		Build(0, Scene.Ring);
 		RoadManager roads = Level.Roads;
 
 		Assert.Equal(48, roads.PointsFrom.Count);
@@ -65,7 +65,7 @@ public class WorldTests
 	[Fact]
 	public void RoadDriverStepsToTheNextLinkedPointEachFrame()
 	{
-		Build(0, Level.Ring);
+		Build(0, Scene.Ring);
 		GameObject driver = new GameObject("Driver");
 		driver.AddComponent<RoadDriver>();
 		RoadManager roads = Level.Roads;
