@@ -10,9 +10,6 @@ public class CarCamerasController : MonoBehaviour {
 	private int CurrentView;
 
 	public void NextCamera() {
-		if (Views.Length == 0) {
-			return;
-		}
 		CurrentView = (CurrentView + 1) % Views.Length;
 		transform.parent = Views[CurrentView];
 		transform.localPosition = Vector3.zero;
