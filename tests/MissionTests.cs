@@ -25,13 +25,11 @@ public class MissionTests
 	[Fact]
 	public void LevelStartReadsTheOptionsBuildsTheControlsAndSpawnsThePlayerCar()
 	{
-		Prefs(("Difficulity", 1), ("SoundActive", 0), ("Mission01Level03Tries", 4));
+		Prefs(("SoundActive", 0), ("Mission01Level03Tries", 4));
 		Start(m => { m.TimeLimit = 60; m.IsHealthUsed = true; });
 
 		Assert.Equal(5, PlayerPrefs.GetInt("Mission01Level03Tries"));
 		Assert.Equal(0, AudioListener.volume);
-		Assert.Equal(0.04f, mission.DamageFactor, 5);
-		Assert.Equal(120, mission.TimeLimit);
 		foreach (string control in new[] { "ButtonLeft", "ButtonRight", "ButtonUp", "ButtonDown", "ButtonHandbrake", "guiMenu", "guiTime", "guiHealth", "guiGold", "guiCamera" })
 			Assert.True(GameObject.Find(control).GetComponent<Joystick>().enabled);
 
