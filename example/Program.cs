@@ -56,9 +56,9 @@ static class Program
 				else pickup.SendMessage("OnCollisionEnter", new Collision { gameObject = colliderBase, relativeVelocity = new Vector3(Speed, 0, 0) });
 				pickups.Remove(pickup);
 			}
-			bool entering = !inFinish && Vector3.Distance(finish.transform.position, taxi.transform.position) < 2;
-			inFinish = Vector3.Distance(finish.transform.position, taxi.transform.position) < 2;
-			if (entering) finish.SendMessage("OnTriggerEnter", colliderBase.collider);
+			bool inside = Vector3.Distance(finish.transform.position, taxi.transform.position) < 2;
+			if (inside && !inFinish) finish.SendMessage("OnTriggerEnter", colliderBase.collider);
+			inFinish = inside;
 			Engine.Frame();
 			frame++;
 			for (int c = 0; c < cars.Count; c++)

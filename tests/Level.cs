@@ -31,7 +31,7 @@ static class Level
 	// collection, the start location and the player car's prefab.
 	public static MissionControl Mission(Action<MissionControl> setup)
 	{
-		Engine.RegisterPrefab("Prefabs/Ixdevex", () => new GameObject("Ixdevex"));
+		Scene.RegisterPrefabs();
 		GameObject camera = new GameObject("Camera Main") { tag = "MainCamera" };
 		camera.AddComponent<Camera>();
 		new GameObject("CarCollection").AddComponent<StartGame>().cars = new GameObject[1];
