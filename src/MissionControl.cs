@@ -133,6 +133,7 @@ public class MissionControl : MonoBehaviour {
 
 	private void UpdateSoundLevel () {
 		SoundActive = GetBool("SoundActive", true);
+		SoundStatus = SoundActive ? 1 : 0;
 		Debug.Log ("Sound active: " + SoundActive);
 		if (!SoundActive) {
 			AudioListener.volume = 0.0f;

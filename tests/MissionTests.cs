@@ -271,9 +271,11 @@ public class MissionTests
 		Engine.Frame(120);
 		Assert.Equal(0, mission.MenuIndex);
 		Assert.Equal(1, Time.timeScale);
+		Assert.Equal(1, AudioListener.volume);
 		Assert.True(mission.GameTime >= pausedAt + 1);
 
 		MissionControl first = mission;
+		PlayerPrefs.SetInt("SoundActive", 0);
 		mission.MenuIndex = 1;
 		Engine.Frame();
 		Assert.True(Engine.ClickButton("Restart"));
@@ -281,6 +283,13 @@ public class MissionTests
 		Assert.NotSame(first, mission);
 		Assert.True(first == null);
 		Assert.Equal(2, PlayerPrefs.GetInt("Mission01Level03Tries"));
+		Engine.PressKey(KeyCode.Escape);
+		Engine.Frame();
+		Assert.Equal(1, mission.MenuIndex);
+		Engine.PressKey(KeyCode.Escape);
+		Engine.Frame();
+		Assert.Equal(0, mission.MenuIndex);
+		Assert.Equal(0, AudioListener.volume);
 
 		mission.MenuIndex = 1;
 		Engine.Frame();
