@@ -118,9 +118,7 @@ namespace UnityEngine
 				float near = 0, far = float.MaxValue;
 				for (int axis = 0; axis < 3 && near <= far; axis++)
 				{
-					float o = axis == 0 ? ray.origin.x : axis == 1 ? ray.origin.y : ray.origin.z;
-					float d = axis == 0 ? ray.direction.x : axis == 1 ? ray.direction.y : ray.direction.z;
-					float lo = axis == 0 ? min.x : axis == 1 ? min.y : min.z, hi = axis == 0 ? max.x : axis == 1 ? max.y : max.z;
+					float o = ray.origin[axis], d = ray.direction[axis], lo = min[axis], hi = max[axis];
 					if (Math.Abs(d) < 1e-7f) { if (o < lo || o > hi) far = -1; continue; }
 					float t1 = (lo - o) / d, t2 = (hi - o) / d;
 					near = Math.Max(near, Math.Min(t1, t2));
