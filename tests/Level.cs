@@ -27,6 +27,13 @@ static class Level
 		world.AddComponent<TileGenerator>().VehicleCount = vehicles;
 	}
 
+	// A fresh engine with these options set.
+	public static void Prefs(params (string key, int value)[] prefs)
+	{
+		Engine.Reset();
+		foreach (var (key, value) in prefs) PlayerPrefs.SetInt(key, value);
+	}
+
 	// A mission's scene: "_World" with MissionControl and two checkpoints, the camera, the car
 	// collection, the start location and the player car's prefab.
 	public static MissionControl Mission(Action<MissionControl> setup)

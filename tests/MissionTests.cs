@@ -16,16 +16,10 @@ public class MissionTests
 		Engine.Frame();
 	}
 
-	static void Prefs(params (string key, int value)[] prefs)
-	{
-		Engine.Reset();
-		foreach (var (key, value) in prefs) PlayerPrefs.SetInt(key, value);
-	}
-
 	[Fact]
 	public void LevelStartReadsTheOptionsBuildsTheControlsAndSpawnsThePlayerCar()
 	{
-		Prefs(("SoundActive", 0), ("Mission01Level03Tries", 4));
+		Level.Prefs(("SoundActive", 0), ("Mission01Level03Tries", 4));
 		Start(m => { m.TimeLimit = 60; m.IsHealthUsed = true; });
 
 		Assert.Equal(5, PlayerPrefs.GetInt("Mission01Level03Tries"));
@@ -49,7 +43,7 @@ public class MissionTests
 	[InlineData(3, 0.1f, 60)]
 	public void DifficultyScalesDamageAndTimeLimit(int difficulty, float damage, float time)
 	{
-		Prefs(("Difficulity", difficulty));
+		Level.Prefs(("Difficulity", difficulty));
 		Start(m => m.TimeLimit = 60);
 		Assert.Equal(damage, mission.DamageFactor, 5);
 		Assert.Equal(time, mission.TimeLimit, 3);
@@ -58,7 +52,7 @@ public class MissionTests
 	[Fact]
 	public void TwentiethTryUnlocksTheNextLevel()
 	{
-		Prefs(("Mission01Level03Tries", 18));
+		Level.Prefs(("Mission01Level03Tries", 18));
 		Start();
 		Assert.False(PlayerPrefs.HasKey("Mission01"));
 		Start();
@@ -69,7 +63,7 @@ public class MissionTests
 	[Fact]
 	public void ReachingTheRequiredValueFinishesOnceAndSavesTheResults()
 	{
-		Prefs();
+		Level.Prefs();
 		Start(m => { m.MissionRequiredValue = 2; m.TimeLimit = 50; m.IsHealthUsed = true; });
 		Engine.Frame(60);
 		mission.AddHealth(-20, 1);
@@ -97,7 +91,7 @@ public class MissionTests
 	[Fact]
 	public void FinishPointAndEnemyGoalsFinishTheLevel()
 	{
-		Prefs(("Difficulity", 3));
+		Level.Prefs(("Difficulity", 3));
 		Start(m => { m.MissionRequiredValue = 1; m.RequiresArrivalAtFinishPoint = 1; });
 		mission.ArrivedAtFinishPoint();
 		mission.AddValue(1);
@@ -116,7 +110,7 @@ public class MissionTests
 	[Fact]
 	public void CheckpointsCountInOrderWhenStoppedWithThePickupsDone()
 	{
-		Prefs();
+		Level.Prefs();
 		Start(m => { m.MissionRequiredValue = 1; m.RequiresArrivalAtFinishPoint = 1; });
 		mission.OnCheckpoint(2, "Second", 1, false);
 		Assert.Equal(string.Empty, mission.MissionDescription);
@@ -141,7 +135,7 @@ public class MissionTests
 	[Fact]
 	public void FailingShowsTheMessageAtOnceAndTheFailedStateTwoSecondsLater()
 	{
-		Prefs(("Difficulity", 3));
+		Level.Prefs(("Difficulity", 3));
 		Start();
 		mission.OnCheckpoint(1, string.Empty, 3, false);
 		Engine.Frame();
@@ -161,7 +155,7 @@ public class MissionTests
 	[InlineData("time", "Time's up!")]
 	public void LevelFailsFor(string cause, string message)
 	{
-		Prefs(("Difficulity", 3));
+		Level.Prefs(("Difficulity", 3));
 		Start(m => { m.MissionAllowedNegativeValue = 2; m.SeaLevel = 0; m.TimeLimit = 3; m.IsHealthUsed = true; });
 		if (cause == "hits")
 		{
@@ -189,7 +183,7 @@ public class MissionTests
 	[Fact]
 	public void DamageWarnsAtFiftyAndTwentyFiveAndFailsAtZero()
 	{
-		Prefs(("Difficulity", 3));
+		Level.Prefs(("Difficulity", 3));
 		Start(m => m.IsHealthUsed = true);
 		mission.AddHealth(-10, 0);
 		Assert.Equal(99, mission.Health, 4);
@@ -207,7 +201,7 @@ public class MissionTests
 	[Fact]
 	public void FreeModeHidesTheCheckpointsAndNeitherFailsNorFinishes()
 	{
-		Prefs(("FreeMode", 1));
+		Level.Prefs(("FreeMode", 1));
 		Start(m => { m.MissionRequiredValue = 1; m.MissionAllowedNegativeValue = 1; m.TimeLimit = 1; m.IsHealthUsed = true; m.EnemyHealthX = 1; });
 		Assert.All(mission.Checkpoints, c => Assert.False(c.renderer.enabled));
 		Assert.Equal(new Vector3(-1000, -1000, -1000), mission.Checkpoints[0].transform.position);
@@ -224,7 +218,7 @@ public class MissionTests
 	[Fact]
 	public void HudShowsTheFrameRateAndTunesTheRenderingDistanceToIt()
 	{
-		Prefs(("Difficulity", 3));
+		Level.Prefs(("Difficulity", 3));
 		Start(m => { m.MissionDescription = "Find the target"; m.MissionAllowedNegativeValue = 3; m.EnemyHealthX = 50; });
 		Engine.Frame(2);
 		Assert.Contains("60 fps 1000m", Level.Shown);
@@ -255,7 +249,7 @@ public class MissionTests
 	[Fact]
 	public void EscapePausesAndTheMenuResumesRestartsGoesToTheMainMenuAndQuits()
 	{
-		Prefs(("Difficulity", 3));
+		Level.Prefs(("Difficulity", 3));
 		Start();
 		Engine.RegisterLevel("Game01_MainMenu", () => new GameObject("MainMenu"));
 		Engine.Frame(60);
@@ -303,7 +297,7 @@ public class MissionTests
 	[Fact]
 	public void QuitThanksThePlayerAndQuits()
 	{
-		Prefs();
+		Level.Prefs();
 		Start(m => m.MissionRequiredValue = 1);
 		mission.AddValue(1);
 		Engine.Frame();

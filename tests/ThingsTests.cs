@@ -11,8 +11,7 @@ public class ThingsTests
 
 	void Start(Action<MissionControl> setup = null, params (string key, int value)[] prefs)
 	{
-		Engine.Reset();
-		foreach (var (key, value) in prefs) PlayerPrefs.SetInt(key, value);
+		Level.Prefs(prefs);
 		mission = Level.Mission(setup);
 		player = new GameObject("Collider Base") { tag = "Player" };
 		player.AddComponent<Collider>();
