@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 
 public class WorldConstructor:MonoBehaviour 
 {
@@ -150,21 +151,21 @@ public class WorldConstructor:MonoBehaviour
 						string[] v=str.Split(';');
 						if(v[0]=="poly")
 						{
-							Polys.Add(new PolySimple(Convert.ToInt32(v[1]),new Vector3(float.Parse(v[2]),float.Parse(v[3]),float.Parse(v[4])),
-							                         new Vector3(float.Parse(v[5]),float.Parse(v[6]),float.Parse(v[7])),
-							                         new Vector3(float.Parse(v[8]),float.Parse(v[9]),float.Parse(v[10])),
-							                         new Vector3(float.Parse(v[11]),float.Parse(v[12]),float.Parse(v[13])),
-							                         new Vector2(float.Parse(v[14]),float.Parse(v[15])),
-							                         new Vector2(float.Parse(v[16]),float.Parse(v[17])),
-							                         new Vector2(float.Parse(v[18]),float.Parse(v[19])),
-							                         new Vector2(float.Parse(v[20]),float.Parse(v[21])),
+							Polys.Add(new PolySimple(Convert.ToInt32(v[1]),new Vector3(float.Parse(v[2],CultureInfo.InvariantCulture),float.Parse(v[3],CultureInfo.InvariantCulture),float.Parse(v[4],CultureInfo.InvariantCulture)),
+							                         new Vector3(float.Parse(v[5],CultureInfo.InvariantCulture),float.Parse(v[6],CultureInfo.InvariantCulture),float.Parse(v[7],CultureInfo.InvariantCulture)),
+							                         new Vector3(float.Parse(v[8],CultureInfo.InvariantCulture),float.Parse(v[9],CultureInfo.InvariantCulture),float.Parse(v[10],CultureInfo.InvariantCulture)),
+							                         new Vector3(float.Parse(v[11],CultureInfo.InvariantCulture),float.Parse(v[12],CultureInfo.InvariantCulture),float.Parse(v[13],CultureInfo.InvariantCulture)),
+							                         new Vector2(float.Parse(v[14],CultureInfo.InvariantCulture),float.Parse(v[15],CultureInfo.InvariantCulture)),
+							                         new Vector2(float.Parse(v[16],CultureInfo.InvariantCulture),float.Parse(v[17],CultureInfo.InvariantCulture)),
+							                         new Vector2(float.Parse(v[18],CultureInfo.InvariantCulture),float.Parse(v[19],CultureInfo.InvariantCulture)),
+							                         new Vector2(float.Parse(v[20],CultureInfo.InvariantCulture),float.Parse(v[21],CultureInfo.InvariantCulture)),
 							                         0,
 							                         1,1,1,1
 							                         ));
 						}
 						if(v[0]=="roadpoint")
 						{
-							CellTracks.Add(new RoadPoint(int.Parse(v[1]),new Vector3(float.Parse(v[2]),float.Parse(v[3]),float.Parse(v[4])),new Vector3(float.Parse(v[5]),float.Parse(v[6]),float.Parse(v[7]))));
+							CellTracks.Add(new RoadPoint(int.Parse(v[1]),new Vector3(float.Parse(v[2],CultureInfo.InvariantCulture),float.Parse(v[3],CultureInfo.InvariantCulture),float.Parse(v[4],CultureInfo.InvariantCulture)),new Vector3(float.Parse(v[5],CultureInfo.InvariantCulture),float.Parse(v[6],CultureInfo.InvariantCulture),float.Parse(v[7],CultureInfo.InvariantCulture))));
 						}
 					}
 				}
@@ -267,7 +268,7 @@ public class WorldConstructor:MonoBehaviour
 			Vector3 x0=x*p1+(1.0f-x)*p0;
 			Vector3 x1=x*p2+(1.0f-x)*p3;
 			Vector3 z0=z*x1+(1.0f-z)*x0;
-			z0.y=GetHeight(z0,CellTracks[i].p0,Polys[i].Height0,kf,kmin);			
+			z0.y=GetHeight(z0,CellTracks[i].p0,1,kf,kmin);			
 			z0=TransformCoord(GenerationMode,z0);
 		
 			
@@ -276,7 +277,7 @@ public class WorldConstructor:MonoBehaviour
 			Vector3 xa0=xa*p1+(1.0f-xa)*p0;
 			Vector3 xa1=xa*p2+(1.0f-xa)*p3;
 			Vector3 za0=za*xa1+(1.0f-za)*xa0;			
-			za0.y=GetHeight(za0,CellTracks[i].p1,Polys[i].Height0,kf,kmin);
+			za0.y=GetHeight(za0,CellTracks[i].p1,1,kf,kmin);
 			za0=TransformCoord(GenerationMode,za0);
 
 			WorldTracks.Add(new RoadPoint(CellTracks[i].Type,z0,za0));
@@ -430,7 +431,7 @@ public class WorldConstructor:MonoBehaviour
 								Vector3 k2p=new Vector3(child.position.x+k1,child.position.y,child.position.z+k2);
 								Vector3 k1p=new Vector3(child.position.x+k1,child.position.y,child.position.z-k2);
 								
-								int milla=(int)child.eulerAngles.y;
+								int milla=Mathf.RoundToInt(child.eulerAngles.y);
 								if(milla==90)
 								{
 									k1p=new Vector3(child.position.x-k1,child.position.y,child.position.z-k2);

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -22,7 +23,11 @@ public class WorldTests
 	{
 		var tiles = Scene.Ring.ToArray();
 		tiles[0].x = 604;   // off the grid
-		GameObject world = Build(0, tiles);
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");   // a decimal comma
+		GameObject world;
+		try { world = Build(0, tiles); }
+		finally { CultureInfo.CurrentCulture = culture; }
 
 		Assert.True(MissionControl.WorldCreated);
 		Assert.Equal(new Vector3(600, 0, 100), Tile(world, 0).transform.position);
@@ -85,15 +90,25 @@ public class WorldTests
 	[InlineData(90)]
 	[InlineData(180)]
 	[InlineData(270)]
+	[InlineData(89.999f)]
 	public void TurnedTileLaysItsCellTurnedAboutItsCentre(float turn)
 	{
 		Vector3[] plain = Level.Vertices(Tile(Build(0, ("1;a", 0, 0, 0)), 0), 14);
 		Vector3[] plainRoads = Level.Roads.PointsFrom.ToArray();
 		GameObject turned = Tile(Build(0, ("1;a", 0, 0, turn)), 0);
 
-		Quaternion q = Quaternion.Euler(0, turn, 0);
+		Quaternion q = Quaternion.Euler(0, MathF.Round(turn), 0);
 		Assert.Equal(plain.Select(v => q * v), Level.Vertices(turned, 14));
 		Assert.Equal(plainRoads.Select(v => q * v), Level.Roads.PointsFrom);
+	}
+
+	[Fact]
+	public void CellWithMoreRoadPointsThanPolysLaysAllItsRoadPoints()
+	{
+		File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Cells", "Cell9001.txt"),
+			"poly;14;0;0;0;0;0;1;1;0;1;1;0;0;0;0;0;1;1;1;1;0\nroadpoint;0;0.5;0;0;0.5;0;1\nroadpoint;0;0.5;0;1;0.5;0;0\n");
+		Build(0, ("9001;a", 0, 0, 0));
+		Assert.Equal(new[] { new Vector3(-50, 0, 0), new Vector3(50, 0, 0) }, Level.Roads.PointsFrom);
 	}
 
 	[Fact]
