@@ -29,6 +29,7 @@ public class MissionControl : MonoBehaviour {
 	public int RequiresArrivalAtFinishPoint = 0;
 
 	public int MissionStatus = 0;   // 0 - In progress, 1 - Success!, 2 - Failed
+	private bool Failing = false;   // a failure waits its delay before MissionStatus is 2
 
 	public float EnemyHealthX = 0;
 	public bool IsHealthUsed = false;
@@ -480,8 +481,8 @@ public class MissionControl : MonoBehaviour {
 
 	public void FinalizeLevel()
 	{
-		// finalize only once
-		if (MissionStatus != 0) {
+		// finalize only once, and not while a failure waits its delay
+		if (MissionStatus != 0 || Failing) {
 			return;
 		}
 		MenuIndex = 1;
@@ -532,9 +533,10 @@ public class MissionControl : MonoBehaviour {
 
 	public void FailLevel(string Description, int BackToSavePoint)
 	{
-		if (MissionStatus != 0) {
+		if (MissionStatus != 0 || Failing) {
 			return;
 		}
+		Failing = true;
 
 		StartCoroutine (FailLevelDelay(2));
 

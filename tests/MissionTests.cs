@@ -138,6 +138,8 @@ public class MissionTests
 		Level.Prefs(("Difficulity", 3));
 		Start();
 		mission.OnCheckpoint(1, string.Empty, 3, false);
+		mission.FailLevel("Time's up!", 0);   // a failure under way is neither repeated nor turned into a success
+		mission.FinalizeLevel();
 		Engine.Frame();
 		Assert.Equal(0, mission.MissionStatus);
 		Assert.Contains("Wrong way", Level.Shown);
@@ -147,6 +149,7 @@ public class MissionTests
 		Assert.Equal(2, mission.MissionStatus);
 		Assert.Equal(1, mission.MenuIndex);
 		Assert.Contains("Mission 1 Level  3 failed!", Level.Shown);
+		Assert.False(PlayerPrefs.HasKey("Mission01Level03Gold"));
 	}
 
 	[Theory]

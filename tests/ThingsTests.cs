@@ -147,6 +147,11 @@ public class ThingsTests
 		finish.SendMessage("OnTriggerEnter", enemy.AddComponent<Collider>());
 		Assert.Equal("You didn't catch the criminals!", mission.MissionDescription);
 		finish.SendMessage("OnTriggerEnter", player.collider);
+		Engine.Frame(130);
+		Assert.Equal(2, mission.MissionStatus);   // the escape stands
+
+		Start(m => m.RequiresArrivalAtFinishPoint = 1);
+		Thing<AreaEnter>().SendMessage("OnTriggerEnter", player.collider);
 		Assert.Equal(1, mission.MissionStatus);
 
 		Start();
