@@ -58,7 +58,7 @@ public class TriggerEnter : MonoBehaviour {
 						FramesInCorrectPosition++;
 						renderer.sharedMaterial = trig.GreenMaterial;
 					} else if (a1 > 135.0f && maingo != null) {
-						maingo.name = "Turn around";
+						maingo.GetComponent<MissionControl>().MissionDescription = "Turn around";
 					}
 				} else {
 					renderer.sharedMaterial = trig.RedMaterial;

@@ -182,6 +182,10 @@ public class ThingsTests
 		Assert.Same(red, stop.renderer.sharedMaterial);
 		Assert.Equal("Go", mission.MissionDescription);
 
+		player.transform.eulerAngles = new Vector3(0, 180, 0);
+		Engine.Frame(5);
+		Assert.Equal("Turn around", mission.MissionDescription);
+		mission.MissionDescription = "Go";
 		player.transform.eulerAngles = new Vector3(0, 5, 0);
 		mission.PlayerSpeed = 2;
 		Engine.Frame(5);
