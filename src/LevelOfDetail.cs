@@ -39,7 +39,7 @@ public class LevelOfDetail : MonoBehaviour
         {
             foreach(Transform T in Trans)
             {
-                if ( T!=null)
+                if ( T!=null && T.GetComponent(typeof(MeshFilter))!=null)
                 {
                     MeshTransform.Add(T);
                     // Cached meshes are what the restore step puts back after they have been

@@ -217,6 +217,7 @@ public class ThingsTests
 	{
 		Start();
 		GameObject house = new GameObject("House"), roof = new GameObject("Roof");
+		new GameObject("Yard").transform.parent = house.transform;   // no mesh
 		roof.transform.parent = house.transform;
 		Mesh walls = new Mesh(), tiles = new Mesh();
 		house.AddComponent<MeshFilter>().mesh = walls;
