@@ -176,6 +176,13 @@ public class Joystick : MonoBehaviour
 		}
 	}
 
+	// A reloaded scene destroys its joysticks; the list keeps only the live ones.
+	void OnDestroy()
+	{
+		if (joysticks != null)
+			joysticks.Remove(this);
+	}
+
     // Is called when the script instance is being loaded.
     void Awake()
 	{
