@@ -1,7 +1,7 @@
 /*
  * Spinning coin pickup collected by a Player or Car through either a collision or a trigger. Its
- * static count is separate from BeverageBox's. On trigger entry it plays its sound at the entering
- * collider and adds 1 to the mission value through MissionControl on "_World".
+ * static count is separate from BeverageBox's. When either enters its trigger, it plays its sound
+ * at the entering collider and adds 1 to the mission value through MissionControl on "_World".
  */
 using UnityEngine;
 
@@ -39,13 +39,13 @@ public class Coin : MonoBehaviour
             ++BoxesPickedUp;
             Debug.Log("Trigger Total boxes: " + BoxesPickedUp);
             Destroy(gameObject);
-        }
-        // Played at the entering collider's position rather than at the camera.
-        AudioSource.PlayClipAtPoint(Sound, other.transform.position);
+            // Played at the entering collider's position rather than at the camera.
+            AudioSource.PlayClipAtPoint(Sound, other.transform.position);
 
-        GameObject w = GameObject.Find("_World");
-        MissionControl saMonetize = w.GetComponent<MissionControl>();
-        saMonetize.AddValue(1);
+            GameObject w = GameObject.Find("_World");
+            MissionControl saMonetize = w.GetComponent<MissionControl>();
+            saMonetize.AddValue(1);
+        }
 
 
     }

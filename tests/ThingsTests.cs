@@ -44,6 +44,7 @@ public class ThingsTests
 		box.SendMessage("OnCollisionEnter", Hit(car));
 		Assert.Equal(0, mission.MissionCurrentValue);   // boxes are for the Player only
 		box.SendMessage("OnCollisionEnter", Hit(player));
+		coin.SendMessage("OnTriggerEnter", new GameObject("Rock").AddComponent<Collider>());
 		coin.SendMessage("OnTriggerEnter", car.collider);
 		bumped.SendMessage("OnCollisionEnter", Hit(player));
 		bonus.SendMessage("OnCollisionEnter", Hit(player));
