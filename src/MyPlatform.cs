@@ -14,6 +14,6 @@ public class MyPlatform : MonoBehaviour {
 	
 	// Update is called once per frame
 	void Update () {
-        transform.position += new Vector3(-0.02f, 0, 0);
+        transform.position += new Vector3(-1.2f * Time.deltaTime, 0, 0);   // 0.02 a frame at 60 frames a second
 	}
 }

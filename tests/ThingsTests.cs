@@ -257,6 +257,8 @@ public class ThingsTests
 		Assert.Equal(50, coin.transform.eulerAngles.x, 1);
 		Assert.Equal(new[] { 247f, 253f }, vans.Select(v => v.transform.position.z).OrderBy(z => z));
 		Assert.All(vans, v => Assert.Equal(250 - 15 * 29 / 60f, v.transform.position.x, 2));
+		Engine.Frame(15, 1f / 30);
+		Assert.Equal(-1.2f, platform.transform.position.x, 3);   // the same speed at half the frame rate
 
 		float[] sizes = Enumerable.Range(0, 120).Select(i => { Engine.Frame(); return light.transform.localScale.x; }).ToArray();
 		Assert.True(sizes.Min() < 0.1f && sizes.Max() > 0.9f);
