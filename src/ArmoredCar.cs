@@ -486,7 +486,7 @@ public class Joystick : MonoBehaviour
     
     void OnGUI()
     {
-        if (texture == null)
+        if (texture == null || myMS == null)
         {
             return;
         }

@@ -42,7 +42,7 @@ public class MaterialBufferx
 	
 	public void Finalize(GameObject parentObject,Vector3 center)
 	{
-		if (MaterialIndex == 6) return;
+		if (MaterialIndex == 6) { vectorlist.Clear(); uvlist.Clear(); return; }
 		
 		// Only whole triangles are used: 7 stored corners give 2 triangles and the seventh is
 		// ignored. uvlist must hold at least as many entries as vectorlist.

@@ -18,7 +18,7 @@ public class RoadDriver : MonoBehaviour {
             Debug.LogError("Cannot find Road component");
         }
         Debug.Log(WorldRoadManager.PointsFrom.Count);
-        PosIndex = Random.Range(0, WorldRoadManager.PointsFrom.Count - 1);
+        PosIndex = Random.Range(0, WorldRoadManager.PointsFrom.Count);
 
         Vector3 NewPos = WorldRoadManager.PointsFrom[PosIndex];
         transform.position = NewPos;

@@ -53,6 +53,7 @@ public class RoadManager : MonoBehaviour {
                     if (NextPointCount[nextPoint] >= 4)
                     {
                         Debug.LogError("Too many points in a node");
+                        break;
                     }
 
                 }

@@ -108,7 +108,7 @@ public class TriggerEnter : MonoBehaviour {
 	// leaving collider
 	void OnTriggerExit (Collider other)
 	{
-		if (other.name == "Collider Base" || other.name == "MainBody" ||other.name == "bodyMain") {
+		if (other.name == "Collider Base" || other.name == "MainBody" ||other.name == "bodyMain" || other.name == "Box") {
 			GameObject MissionControlContainer = GameObject.Find( "_World" );
 			MissionControl MC;
 			MC = MissionControlContainer.GetComponent<MissionControl>();
