@@ -42,13 +42,11 @@ public class MaterialBufferx
 	
 	public void Finalize(GameObject parentObject,Vector3 center)
 	{
-		if (MaterialIndex == 6) { vectorlist.Clear(); uvlist.Clear(); return; }
-		
 		// Only whole triangles are used: 7 stored corners give 2 triangles and the seventh is
 		// ignored. uvlist must hold at least as many entries as vectorlist.
 		int TrianglesIndex = vectorlist.Count/3;
 		
-		if (TrianglesIndex>0 && MaterialIndex > 0)
+		if (TrianglesIndex>0 && MaterialIndex > 0 && MaterialIndex != 6)
 		{
 		GameObject go111 = new GameObject("WorldElementMat_"+MaterialIndex.ToString()+"_"+Kp.ToString("0"));
 		go111.transform.position = center; 
