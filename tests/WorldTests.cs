@@ -140,7 +140,7 @@ public class WorldTests
 		GameObject tile = new GameObject("Tile");
 		foreach (var (material, collider) in new[] { (2, 1), (5, 0), (6, 1), (14, 1) })
 		{
-			MaterialBufferx buffer = new MaterialBufferx(material, collider, 0, "Materials/none");
+			MaterialBuffer buffer = new MaterialBuffer(material, collider, 0, "Materials/none");
 			buffer.vectorlist.AddRange(new[] { Vector3.zero, Vector3.forward, Vector3.one, Vector3.one });
 			buffer.uvlist.AddRange(new[] { Vector2.zero, Vector2.zero, Vector2.zero, Vector2.zero });
 			buffer.Finalize(tile, Vector3.zero);

@@ -7,7 +7,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-public class MaterialBufferx 
+public class MaterialBuffer 
 {
 	public int Triangles;
 	
@@ -26,7 +26,7 @@ public class MaterialBufferx
 	
 	public float Kp;
 	
-  public  MaterialBufferx(int aMaterialIndex,int aMakeCollider,int aWrappingMode, string aMaterialName)
+  public  MaterialBuffer(int aMaterialIndex,int aMakeCollider,int aWrappingMode, string aMaterialName)
 	{
 		MaterialIndex = aMaterialIndex;
 		MaterialName = aMaterialName;
@@ -48,13 +48,13 @@ public class MaterialBufferx
 		
 		if (TrianglesIndex>0 && MaterialIndex > 0 && MaterialIndex != 6)
 		{
-		GameObject go111 = new GameObject("WorldElementMat_"+MaterialIndex.ToString()+"_"+Kp.ToString("0"));
-		go111.transform.position = center; 
-		go111.transform.parent = parentObject.transform;
-		go111.isStatic = true; 
-		RoadElement2 a51 = go111.AddComponent<RoadElement2>();
+		GameObject go = new GameObject("WorldElementMat_"+MaterialIndex.ToString()+"_"+Kp.ToString("0"));
+		go.transform.position = center; 
+		go.transform.parent = parentObject.transform;
+		go.isStatic = true; 
+		RoadElement2 element = go.AddComponent<RoadElement2>();
 	
-		MeshFilter baseMeshFilter = go111.GetComponent<MeshFilter>();
+		MeshFilter baseMeshFilter = go.GetComponent<MeshFilter>();
 		
 		baseMeshFilter.mesh = new Mesh();
 		
@@ -63,7 +63,7 @@ public class MaterialBufferx
 		Material mat = Resources.Load(MaterialName,typeof(Material)) as Material ;
 		// Reset only after the object name above has used it.
 		Kp = 0;
-		a51.renderer.material = mat;
+		element.renderer.material = mat;
 		
 		Mesh mesht = baseMeshFilter.sharedMesh;
 		
@@ -106,12 +106,12 @@ public class MaterialBufferx
 		mesht.Optimize();
 		if (MaterialIndex == 2)
 		{ 
-			go111.renderer.enabled = false;
+			go.renderer.enabled = false;
 		}
 		// The MeshCollider exists because RoadElement2 requires one; it only gets the mesh here.
 		if (MakeCollider==1) 
 		{
-			MeshCollider meshco = go111.GetComponent<MeshCollider>();
+			MeshCollider meshco = go.GetComponent<MeshCollider>();
 			meshco.sharedMesh = mesht;
 		}
 		  
