@@ -30,8 +30,8 @@ public class BeverageBox : MonoBehaviour
             Destroy(gameObject);
             GameObject w = GameObject.Find("_World");
             Debug.Log("Got:" + w.name );
-            MissionControl saMonetize = w.GetComponent<MissionControl>();
-            saMonetize.AddValue(1);
+            MissionControl MC = w.GetComponent<MissionControl>();
+            MC.AddValue(1);
         }
     }
 

@@ -43,8 +43,8 @@ public class Coin : MonoBehaviour
             AudioSource.PlayClipAtPoint(Sound, other.transform.position);
 
             GameObject w = GameObject.Find("_World");
-            MissionControl saMonetize = w.GetComponent<MissionControl>();
-            saMonetize.AddValue(1);
+            MissionControl MC = w.GetComponent<MissionControl>();
+            MC.AddValue(1);
         }
 
 
