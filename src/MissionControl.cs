@@ -299,14 +299,14 @@ public class MissionControl : MonoBehaviour {
 			SetSavePoint(CarPos);
 
 			String p = "Ixdevex";
-			GameObject temp_obj = (GameObject) Instantiate(Resources.Load("Prefabs/" + p), CarPos, CarRot);
-			temp_obj.name = "Player";
+			GameObject PlayerCar = (GameObject) Instantiate(Resources.Load("Prefabs/" + p), CarPos, CarRot);
+			PlayerCar.name = "Player";
 
 			GameObject CarCollection = GameObject.Find ("CarCollection");
 			if (CarCollection != null) {
 				StartGame sg = CarCollection.GetComponent<StartGame>();
-				sg.cars[0] = temp_obj;
-				temp_obj.transform.parent = CarCollection.transform;
+				sg.cars[0] = PlayerCar;
+				PlayerCar.transform.parent = CarCollection.transform;
 			}
 
 		}
@@ -334,12 +334,12 @@ public class MissionControl : MonoBehaviour {
 			texfront = (Texture2D)Resources.Load (texturefront);
 		}
 		
-		GameObject ButtonLeft = new GameObject (name);
-		ButtonLeft.active = true;
-		ButtonLeft.AddComponent ("GUITexture");
-		ButtonLeft.transform.position = new Vector3 (0, 0, 0);
-		ButtonLeft.transform.localScale = new Vector3 (0, 0, 1);
-		GUITexture GUI = ButtonLeft.GetComponent ("GUITexture") as GUITexture;
+		GameObject Control = new GameObject (name);
+		Control.active = true;
+		Control.AddComponent ("GUITexture");
+		Control.transform.position = new Vector3 (0, 0, 0);
+		Control.transform.localScale = new Vector3 (0, 0, 1);
+		GUITexture GUI = Control.GetComponent ("GUITexture") as GUITexture;
 		if (texback != null) {
 			GUI.texture = texback;
 		}
@@ -374,16 +374,16 @@ public class MissionControl : MonoBehaviour {
 
 		GUI.enabled = true;
 		
-		ButtonLeft.tag = "joystick";
-		ButtonLeft.AddComponent ("Joystick");
-		Joystick javascript = ButtonLeft.GetComponent ("Joystick") as Joystick;
-		javascript.touchPad = true;
-		javascript.enabled = true;
-		javascript.ControlMode = controlmode;
+		Control.tag = "joystick";
+		Control.AddComponent ("Joystick");
+		Joystick joystick = Control.GetComponent ("Joystick") as Joystick;
+		joystick.touchPad = true;
+		joystick.enabled = true;
+		joystick.ControlMode = controlmode;
 		if (texfront != null) {
-			javascript.texture = texfront;
+			joystick.texture = texfront;
 		}
-		return ButtonLeft;
+		return Control;
 
 
 	}
