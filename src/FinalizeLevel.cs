@@ -14,7 +14,7 @@ public class FinalizeLevel : MonoBehaviour
             Debug.Log("FinalizeLevel::: ");
             GameObject w = GameObject.Find("_World");
            
-            MissionControl MC = (MissionControl)w.GetComponent(typeof(MissionControl));
+            MissionControl MC = w.GetComponent<MissionControl>();
             MC.FinalizeLevel();
             Destroy(gameObject);
         }

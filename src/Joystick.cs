@@ -523,7 +523,7 @@ public class Joystick : MonoBehaviour
                 GUI.DrawTexture(new Rect(defaultRect.x, defaultRect.y-Offset , defaultRect.width, defaultRect.height), texture);
             GUI.matrix = matrixBackup;
             // Shows the seconds left with an "s" suffix, for example "30s".
-            GUI.Label(new Rect(defaultRect.x ,defaultRect.height*.45f , defaultRect.width, defaultRect.height*.45f), (myMS.TimeLimit-myMS.GameTime)+"s".ToString(),MySmallTextStyle);
+            GUI.Label(new Rect(defaultRect.x ,defaultRect.height*.45f , defaultRect.width, defaultRect.height*.45f), (myMS.TimeLimit-myMS.GameTime)+"s",MySmallTextStyle);
         }
         else if (ControlMode==3) //Cash
         {

@@ -39,12 +39,12 @@ public class LevelOfDetail : MonoBehaviour
         {
             foreach(Transform T in Trans)
             {
-                if ( T!=null && T.GetComponent(typeof(MeshFilter))!=null)
+                if ( T!=null && T.GetComponent<MeshFilter>()!=null)
                 {
                     MeshTransform.Add(T);
                     // Cached meshes are what the restore step puts back after they have been
                     // nulled.
-                    MeshList.Add(((MeshFilter)T.GetComponent(typeof(MeshFilter))).mesh);
+                    MeshList.Add(T.GetComponent<MeshFilter>().mesh);
                 }
             }
         }
@@ -65,7 +65,7 @@ public class LevelOfDetail : MonoBehaviour
             {
                 for (int i=0;i<MeshTransform.Count;++i)
                 {
-                  ((MeshFilter)MeshTransform[i].GetComponent(typeof(MeshFilter))).mesh=MeshList[i];
+                  MeshTransform[i].GetComponent<MeshFilter>().mesh=MeshList[i];
                 }
                 CurrentLod=1;
             }   
@@ -79,7 +79,7 @@ public class LevelOfDetail : MonoBehaviour
             {
                 for (int i=0;i<MeshTransform.Count;++i)
                 {
-                    ((MeshFilter)MeshTransform[i].GetComponent(typeof(MeshFilter))).mesh=null;
+                    MeshTransform[i].GetComponent<MeshFilter>().mesh=null;
                 }
                 CurrentLod=0;
             }

@@ -745,8 +745,6 @@ public class MissionControl : MonoBehaviour {
 		accum += Time.timeScale/Time.deltaTime;
 		++frames;
 		
-		TimeSpan ts = DateTime.Now - StartTime;
-		
 		if (MenuIndex != 1) {
 			GameTimeFloat = GameTimeFloat + Time.deltaTime;
 		}

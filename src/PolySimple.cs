@@ -90,7 +90,7 @@ private static float TriangleRayIntersection(Vector3 A, Vector3 B, Vector3 C, Ve
     
    	// This solves normal·(line + u·dir − A) = 0. With Flatten's origin y of 5000 and dir y of
    	// -10000, u = 0.5 reaches y 0.
-   	u = (-1*udiv)/((double) vdiv);
+   	u = -udiv/vdiv;
 	if(u < 0) 
 	 {
 		return -20000;
@@ -204,10 +204,8 @@ private static float TriangleRayIntersection(Vector3 A, Vector3 B, Vector3 C, Ve
 				else
 				{
 					
-					int xx = x;
-					int zz = z;
 					// heights is indexed [row z, column x], matching the width and height checks.
-					if(xx>=0 && zz>=0 && xx<width && zz<height)
+					if(x>=0 && z>=0 && x<width && z<height)
 					{
 						if (height0>= 0.09f){
 						
@@ -218,7 +216,7 @@ private static float TriangleRayIntersection(Vector3 A, Vector3 B, Vector3 C, Ve
 						float newHeight = (height0- 0.05f)*0.01f/(terr.terrainData.heightmapScale.y/ 100.0f);
 						if(newHeight <0){newHeight = 1; }
 						
-						if (newHeight <1){	heights[zz,xx] = newHeight;}
+						if (newHeight <1){	heights[z,x] = newHeight;}
 					}
 					}
 				}

@@ -82,7 +82,6 @@ public class TriggerEnter : MonoBehaviour {
 						SoundPlayed = true;
 						
 						// indicate to node on mission that event has been invoked (mission0 and mission2 are based on nodes) :(
-						GameObject go = GameObject.Find("_World");
 						Debug.Log("Trigger event OnCheckpoint("+Step+")");
 
 						// on checkpoint with text

@@ -485,8 +485,7 @@ public class WorldConstructor:MonoBehaviour
 			Mgr.StartManager();
 			Debug.Log("Road manager started");
 		}
-		GameObject _World1=GameObject.Find("_World");
-		TileGenerator Mgr1=_World1.GetComponent<TileGenerator>();
+		TileGenerator Mgr1=_World.GetComponent<TileGenerator>();
 		if(Mgr1!=null)
 		{
 			Mgr1.StartManager();
