@@ -327,7 +327,7 @@ public class TileGenerator : MonoBehaviour {
 				}
 				
 				// distance measurement
-				float xxx;
+				float carDistance;
 				int j;
 				j = 0;
 				CollisionState = 0;
@@ -342,8 +342,8 @@ public class TileGenerator : MonoBehaviour {
 					if (i != j) {
 						length2 = VehicleData[j].HalfLength;
 						// fast and precise, but not sure it works properly
-						xxx = Vector3.Distance(Cars[i].transform.position, Cars[j].transform.position);
-						if (xxx < 20.0f) {
+						carDistance = Vector3.Distance(Cars[i].transform.position, Cars[j].transform.position);
+						if (carDistance < 20.0f) {
 							// front medium distance
 							xpos1 = Cars[i].transform.TransformPoint(0.0f, 0.0f, length1+10.0f);
 							xpos2 = Cars[j].transform.InverseTransformPoint(xpos1);
@@ -527,14 +527,14 @@ public class TileGenerator : MonoBehaviour {
 						// pick next checkpoint
 						if (PosIndex[i] >= 0 && PosIndex[i] < WorldRoadManager.NextPointCount.Length)
 						{
-							int prew;
-							prew = 0;
+							int branch;
+							branch = 0;
 							// more than one way -> pick randomly
 							if (WorldRoadManager.NextPointCount[PosIndex[i]] >= 2) {
-								prew = UnityEngine.Random.Range(0, WorldRoadManager.NextPointCount[PosIndex[i]]);
+								branch = UnityEngine.Random.Range(0, WorldRoadManager.NextPointCount[PosIndex[i]]);
 							}
 							// set new position and also another nodes for next interpolation
-							PosIndex[i] = WorldRoadManager.NextPointIndex[PosIndex[i]*4+prew];
+							PosIndex[i] = WorldRoadManager.NextPointIndex[PosIndex[i]*4+branch];
 							prevtarget[i] = lasttarget[i];
 							lasttarget[i] = target[i];
 							target[i] =  WorldRoadManager.PointsFrom[PosIndex[i]];

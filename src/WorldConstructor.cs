@@ -139,8 +139,8 @@ public class WorldConstructor:MonoBehaviour
 		{
 			Polys.Clear();
 			CellTracks.Clear();
-			TextAsset Cellx=(TextAsset)Resources.Load(cellname,typeof(TextAsset));
-			StringReader reader=new StringReader (Cellx.text);
+			TextAsset CellAsset=(TextAsset)Resources.Load(cellname,typeof(TextAsset));
+			StringReader reader=new StringReader (CellAsset.text);
 			using (reader)
 			{
 				string str;
@@ -431,22 +431,22 @@ public class WorldConstructor:MonoBehaviour
 								Vector3 k2p=new Vector3(child.position.x+k1,child.position.y,child.position.z+k2);
 								Vector3 k1p=new Vector3(child.position.x+k1,child.position.y,child.position.z-k2);
 								
-								int milla=Mathf.RoundToInt(child.eulerAngles.y);
-								if(milla==90)
+								int turn=Mathf.RoundToInt(child.eulerAngles.y);
+								if(turn==90)
 								{
 									k1p=new Vector3(child.position.x-k1,child.position.y,child.position.z-k2);
 									k0=new Vector3(child.position.x-k1,child.position.y,child.position.z+k2);
 									k3=new Vector3(child.position.x+k1,child.position.y,child.position.z+k2);
 									k2p=new Vector3(child.position.x+k1,child.position.y,child.position.z-k2);
 								}
-								else if(milla==180)
+								else if(turn==180)
 								{
 									k2p=new Vector3(child.position.x-k1,child.position.y,child.position.z-k2);
 									k1p=new Vector3(child.position.x-k1,child.position.y,child.position.z+k2);
 									k0=new Vector3(child.position.x+k1,child.position.y,child.position.z+k2);
 									k3=new Vector3(child.position.x+k1,child.position.y,child.position.z-k2);
 								}
-								else if(milla==270)
+								else if(turn==270)
 								{
 									k3=new Vector3(child.position.x-k1,child.position.y,child.position.z-k2);
 									k2p=new Vector3(child.position.x-k1,child.position.y,child.position.z+k2);
